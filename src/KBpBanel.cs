@@ -113,10 +113,11 @@ namespace KBpBanelBD
         {
             object[] input_data;
             // When Data is not DBNull it must be an object[]. Anything else fails the cast, which
-            // the general catch below reports as a COMException. DBNull is sent as { "" }.
+            // is reported as a COMException, as the general catch below does. DBNull is sent as { "" }.
             if (!(Data is DBNull))
             {
-                input_data = (object[])Data;
+                try { input_data = (object[])Data; }
+                catch (Exception exc) { throw new COMException(exc.GetType().FullName + exc.Message); }
             }
             else
             {
