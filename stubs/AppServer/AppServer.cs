@@ -192,12 +192,13 @@ namespace AppServer
             Verificar();
             DataTable delta = new DataTable();
             delta.ReadXml(new StringReader(Encoding.UTF8.GetString((byte[])Delta)));
-            string columnas = string.Join(",", delta.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-            string valores = string.Join(",", delta.Columns.Cast<DataColumn>().Select(c => "?"));
+            string insercion = "insert into " + ProviderName
+                + " (" + string.Join(",", delta.Columns.Cast<DataColumn>().Select(c => c.ColumnName))
+                + ") values (" + string.Join(",", delta.Columns.Cast<DataColumn>().Select(c => "?")) + ")";
             List<string> errores = new List<string>();
             foreach (DataRow fila in delta.Rows)
             {
-                try { Consultar("insert into " + ProviderName + " (" + columnas + ") values (" + valores + ")", fila.ItemArray); }
+                try { Consultar(insercion, fila.ItemArray); }
                 catch (SqliteException exc) { errores.Add(exc.Message); }
             }
             ErrorCount = errores.Count;
