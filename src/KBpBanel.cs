@@ -64,12 +64,14 @@ namespace KBpBanelBD
         {
             // FaultException must be caught before CommunicationException, because it derives from
             // it. Otherwise an error reported by the service would trigger a reconnect and a
-            // repeat of the update. A null result is returned as DBNull.Value, so the COM caller
-            // receives a null variant rather than an empty one.
+            // repeat of the update. After a timeout the server may already have applied the
+            // delta, so the channel is rebuilt but the update is not repeated. A null result is
+            // returned as DBNull.Value, so the COM caller receives a null variant rather than an
+            // empty one.
             try { object valor = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); if (valor == null) { return DBNull.Value; } else { return valor; } }
             catch (FaultException exc) { throw new COMException(exc.Message); }
             catch (CommunicationException exc) { InicializaServer(); object valor = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); if (valor == null) { return DBNull.Value; } else { return valor; } }
-           catch (TimeoutException exc) { InicializaServer(); object valor = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); if (valor == null) { return DBNull.Value; } else { return valor; } }
+           catch (TimeoutException exc) { InicializaServer(); throw new COMException(exc.GetType().FullName + "" + Message); }
             catch (Exception exc) { throw new COMException(exc.GetType().FullName + exc.Message); }
         }
 
@@ -208,6 +210,12 @@ namespace KBpBanelBD
             g_valueA = valueA;
             g_valueB = valueB;
 
+            // The channel being replaced, often faulted after a lost connection, is aborted so
+            // that it is released.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IKBpBanelWCF>(
                     valueA,
                     valueB)
@@ -327,7 +335,8 @@ namespace KBpBanelBD
 
         /// <summary>
         /// This is the only method outside the provider calls that reconnects after both a lost
-        /// channel and a timeout, and then runs the SQL again once.
+        /// channel and a timeout. It runs the SQL again once after a lost channel only, because
+        /// after a timeout the server may already have run it.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -341,7 +350,7 @@ pDataOUT = output_data;
                 }
             catch (FaultException exc) { throw new COMException(exc.Message); }
             catch (CommunicationException exc) { InicializaServer(); object[] input_data = (object[])pDataIN; object[] output_data; int resultado = com.EjecutarSQL(input_data, out output_data, out pStError); pDataOUT = output_data; return resultado; }
-            catch (TimeoutException exc) { InicializaServer(); object[] input_data = (object[])pDataIN; object[] output_data; int resultado = com.EjecutarSQL(input_data, out output_data, out pStError); pDataOUT = output_data; return resultado; }
+            catch (TimeoutException exc) { InicializaServer(); throw new COMException(exc.GetType().FullName + "  " + Message); }
             catch (Exception exc) { throw new COMException(exc.GetType().FullName + "  " + exc.Message); }
         }
 

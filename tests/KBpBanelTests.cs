@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
@@ -44,6 +45,21 @@ namespace KBpBanelBD.Tests
         {
             host.Abort();
             host = ServidorAplicacion.Abrir(Direccion);
+        }
+
+        /// <summary>
+        /// Makes the current channel give up on a call after the given seconds.
+        /// </summary>
+        private void Esperar(int segundos)
+        {
+            ((IContextChannel)typeof(KBpBanel).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(banel)).OperationTimeout = TimeSpan.FromSeconds(segundos);
+        }
+
+        private static byte[] Paquete(DataTable delta)
+        {
+            StringWriter xml = new StringWriter();
+            delta.WriteXml(xml, XmlWriteMode.WriteSchema);
+            return Encoding.UTF8.GetBytes(xml.ToString());
         }
 
         private static DataTable Leer(object paquete)
@@ -129,11 +145,9 @@ namespace KBpBanelBD.Tests
             delta.Columns.Add("nombre", typeof(string));
             delta.Rows.Add(1L, "ana");
             delta.Rows.Add(2L, "luis");
-            StringWriter xml = new StringWriter();
-            delta.WriteXml(xml, XmlWriteMode.WriteSchema);
             int errores;
             // A null result of the service reaches the caller as DBNull.Value.
-            Assert.Same(DBNull.Value, servidor.AS_ApplyUpdates("clientes", Encoding.UTF8.GetBytes(xml.ToString()), -1, out errores, ref owner));
+            Assert.Same(DBNull.Value, servidor.AS_ApplyUpdates("clientes", Paquete(delta), -1, out errores, ref owner));
             Assert.Equal(0, errores);
             parametros = 2L;
             servidor.AS_Execute("clientes", "update clientes set nombre = upper(nombre) where id = ?", ref parametros, ref owner);
@@ -160,11 +174,34 @@ namespace KBpBanelBD.Tests
         {
             Ingresar();
             Reiniciar();
+            // Mono reports the first call on a lost net.tcp channel as a timeout, after which
+            // EjecutarSQL reconnects but does not run the SQL again.
+            Assert.Equal("System.TimeoutException  " + Inactividad, Assert.Throws<COMException>(() => banel.EjecutarSQL(new object[] { "select 7" }, out datos, out error)).Message);
             Assert.Equal(0, banel.EjecutarSQL(new object[] { "select 7" }, out datos, out error));
             Assert.Equal(new object[] { new object[] { 7L } }, datos);
             Reiniciar();
             object parametros = DBNull.Value;
             Assert.Equal(7L, Leer(banel.AS_GetRecords("x", -1, out filas, 0, "select 7", ref parametros, ref owner)).Rows[0][0]);
+        }
+
+        [Fact]
+        public void EjecutarSqlAndApplyUpdatesAreNotRepeatedAfterATimeout()
+        {
+            Ingresar();
+            // Each row inserted into lentos takes seconds, longer than the client waits here.
+            banel.EjecutarSQL(new object[] { "create table lentos (id integer)" }, out datos, out error);
+            banel.EjecutarSQL(new object[] { "create trigger lento after insert on lentos begin select max(x) from (with recursive c(x) as (select 1 union all select x + 1 from c where x < 20000000) select x from c); end" }, out datos, out error);
+            Esperar(1);
+            Assert.Equal("System.TimeoutException  " + Inactividad, Assert.Throws<COMException>(() => banel.EjecutarSQL(new object[] { "insert into lentos values (1)" }, out datos, out error)).Message);
+            DataTable delta = new DataTable("lentos");
+            delta.Columns.Add("id", typeof(long));
+            delta.Rows.Add(2L);
+            int errores;
+            Esperar(1);
+            Assert.Equal("System.TimeoutException" + Inactividad, Assert.Throws<COMException>(() => banel.AS_ApplyUpdates("lentos", Paquete(delta), -1, out errores, ref owner)).Message);
+            // The server has applied each change once, and the session has logged in again.
+            Assert.Equal(0, banel.EjecutarSQL(new object[] { "select id from lentos" }, out datos, out error));
+            Assert.Equal(new object[] { new object[] { 1L }, new object[] { 2L } }, datos);
         }
 
         [Fact]
