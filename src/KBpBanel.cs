@@ -71,7 +71,7 @@ namespace KBpBanelBD
             try { object valor = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); if (valor == null) { return DBNull.Value; } else { return valor; } }
             catch (FaultException exc) { throw new COMException(exc.Message); }
             catch (CommunicationException exc) { InicializaServer(); object valor = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); if (valor == null) { return DBNull.Value; } else { return valor; } }
-           catch (TimeoutException exc) { InicializaServer(); throw new COMException(exc.GetType().FullName + "" + Message); }
+           catch (TimeoutException exc) { InicializaServer(); throw new COMException(exc.GetType().FullName + Message); }
             catch (Exception exc) { throw new COMException(exc.GetType().FullName + exc.Message); }
         }
 
@@ -131,7 +131,7 @@ namespace KBpBanelBD
            try { return com.AS_DataRequest(ProviderName, input_data); }
             catch (FaultException exc) { throw new COMException(exc.Message); }
             catch (CommunicationException exc) { InicializaServer(); return com.AS_DataRequest(ProviderName, input_data); }
-            catch (TimeoutException exc) { throw new COMException(exc.GetType().FullName + "" + Message); }
+            catch (TimeoutException exc) { throw new COMException(exc.GetType().FullName + Message); }
             catch (Exception exc) { throw new COMException(exc.GetType().FullName + exc.Message); }
         }
 
@@ -141,7 +141,7 @@ namespace KBpBanelBD
             catch (FaultException exc) { throw new COMException(exc.Message); }
             catch (CommunicationException exc) { InicializaServer(); return com.AS_GetProviderNames(); }
 
-            catch (TimeoutException exc) { throw new COMException(exc.GetType().FullName + "" + Message); }
+            catch (TimeoutException exc) { throw new COMException(exc.GetType().FullName + Message); }
             catch (Exception exc) { throw new COMException(exc.GetType().FullName + exc.Message); }
         }
 
@@ -150,7 +150,7 @@ namespace KBpBanelBD
             try { return com.AS_GetParams(ProviderName, ref OwnerData); }
             catch (FaultException exc) { throw new COMException(exc.Message); }
             catch (CommunicationException exc) { InicializaServer(); return com.AS_GetParams(ProviderName, ref OwnerData); }
-            catch (TimeoutException exc) { throw new COMException(exc.GetType().FullName + "" + Message); }
+            catch (TimeoutException exc) { throw new COMException(exc.GetType().FullName + Message); }
             catch (Exception exc) { throw new COMException(exc.GetType().FullName + exc.Message); }
         }
 
@@ -159,7 +159,7 @@ namespace KBpBanelBD
          { try { return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); }
             catch (FaultException exc) { throw new COMException(exc.Message); }
             catch (CommunicationException exc) { InicializaServer(); return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); }
-            catch (TimeoutException exc) { throw new COMException(exc.GetType().FullName + "" + Message); }
+            catch (TimeoutException exc) { throw new COMException(exc.GetType().FullName + Message); }
             catch (Exception exc) { throw new COMException(exc.GetType().FullName + exc.Message); }
         }
 
@@ -172,7 +172,7 @@ namespace KBpBanelBD
             try { com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData); }
             catch (FaultException exc) { throw new COMException(exc.Message); }
             catch (CommunicationException exc) {throw new COMException(exc.Message); }
-            catch (TimeoutException exc) { throw new COMException(exc.GetType().FullName + "" + Message); }
+            catch (TimeoutException exc) { throw new COMException(exc.GetType().FullName + Message); }
             catch (Exception exc) { throw new COMException(exc.GetType().FullName + exc.Message); }
         }
 
@@ -273,8 +273,8 @@ namespace KBpBanelBD
                return resultado; 
            }
             catch (FaultException exc) { throw new COMException(exc.Message); }
-            catch (CommunicationException exc) { throw new COMException(exc.GetType().FullName + "" + Message); }
-            catch (TimeoutException exc) { throw new COMException(exc.GetType().FullName + "" + Message); }
+            catch (CommunicationException exc) { throw new COMException(exc.GetType().FullName + Message); }
+            catch (TimeoutException exc) { throw new COMException(exc.GetType().FullName + Message); }
            catch (Exception exc) { throw new COMException(exc.GetType().FullName + exc.Message); }
         }
 
