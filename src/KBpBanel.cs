@@ -70,7 +70,7 @@ namespace KBpBanelBD
             // empty one.
             try { object valor = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); if (valor == null) { return DBNull.Value; } else { return valor; } }
             catch (FaultException exc) { throw new COMException(exc.Message); }
-            catch (CommunicationException exc) { InicializaServer(); object valor = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); if (valor == null) { return DBNull.Value; } else { return valor; } }
+            catch (CommunicationException) { InicializaServer(); object valor = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); if (valor == null) { return DBNull.Value; } else { return valor; } }
            catch (TimeoutException exc) { InicializaServer(); throw new COMException(exc.GetType().FullName + Message); }
             catch (Exception exc) { throw new COMException(exc.GetType().FullName + exc.Message); }
         }
@@ -106,8 +106,8 @@ namespace KBpBanelBD
             // array back through the ref parameter.
             try { object valor = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref input_params, ref OwnerData); Params = ""; return valor; }
             catch (FaultException exc) { throw new COMException(exc.Message); }
-            catch (CommunicationException exc) { InicializaServer(); object valor = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref input_params, ref OwnerData); Params = ""; return valor; }
-            catch (TimeoutException exc) { InicializaServer(); object valor = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref input_params, ref OwnerData); Params = ""; return valor; }
+            catch (CommunicationException) { InicializaServer(); object valor = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref input_params, ref OwnerData); Params = ""; return valor; }
+            catch (TimeoutException) { InicializaServer(); object valor = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref input_params, ref OwnerData); Params = ""; return valor; }
             catch (Exception exc) { throw new COMException(exc.GetType().FullName + exc.Message); }
         }
 
@@ -130,7 +130,7 @@ namespace KBpBanelBD
            // caller with the inactivity message. A failure of the retried call is not caught here.
            try { return com.AS_DataRequest(ProviderName, input_data); }
             catch (FaultException exc) { throw new COMException(exc.Message); }
-            catch (CommunicationException exc) { InicializaServer(); return com.AS_DataRequest(ProviderName, input_data); }
+            catch (CommunicationException) { InicializaServer(); return com.AS_DataRequest(ProviderName, input_data); }
             catch (TimeoutException exc) { throw new COMException(exc.GetType().FullName + Message); }
             catch (Exception exc) { throw new COMException(exc.GetType().FullName + exc.Message); }
         }
@@ -139,7 +139,7 @@ namespace KBpBanelBD
         {
             try { return com.AS_GetProviderNames(); }
             catch (FaultException exc) { throw new COMException(exc.Message); }
-            catch (CommunicationException exc) { InicializaServer(); return com.AS_GetProviderNames(); }
+            catch (CommunicationException) { InicializaServer(); return com.AS_GetProviderNames(); }
 
             catch (TimeoutException exc) { throw new COMException(exc.GetType().FullName + Message); }
             catch (Exception exc) { throw new COMException(exc.GetType().FullName + exc.Message); }
@@ -149,7 +149,7 @@ namespace KBpBanelBD
         {
             try { return com.AS_GetParams(ProviderName, ref OwnerData); }
             catch (FaultException exc) { throw new COMException(exc.Message); }
-            catch (CommunicationException exc) { InicializaServer(); return com.AS_GetParams(ProviderName, ref OwnerData); }
+            catch (CommunicationException) { InicializaServer(); return com.AS_GetParams(ProviderName, ref OwnerData); }
             catch (TimeoutException exc) { throw new COMException(exc.GetType().FullName + Message); }
             catch (Exception exc) { throw new COMException(exc.GetType().FullName + exc.Message); }
         }
@@ -158,7 +158,7 @@ namespace KBpBanelBD
             string ProviderName, object Row, int RequestType, ref object OwnerData)
          { try { return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); }
             catch (FaultException exc) { throw new COMException(exc.Message); }
-            catch (CommunicationException exc) { InicializaServer(); return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); }
+            catch (CommunicationException) { InicializaServer(); return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); }
             catch (TimeoutException exc) { throw new COMException(exc.GetType().FullName + Message); }
             catch (Exception exc) { throw new COMException(exc.GetType().FullName + exc.Message); }
         }
@@ -349,7 +349,7 @@ pDataOUT = output_data;
       return resultado; 
                 }
             catch (FaultException exc) { throw new COMException(exc.Message); }
-            catch (CommunicationException exc) { InicializaServer(); object[] input_data = (object[])pDataIN; object[] output_data; int resultado = com.EjecutarSQL(input_data, out output_data, out pStError); pDataOUT = output_data; return resultado; }
+            catch (CommunicationException) { InicializaServer(); object[] input_data = (object[])pDataIN; object[] output_data; int resultado = com.EjecutarSQL(input_data, out output_data, out pStError); pDataOUT = output_data; return resultado; }
             catch (TimeoutException exc) { InicializaServer(); throw new COMException(exc.GetType().FullName + "  " + Message); }
             catch (Exception exc) { throw new COMException(exc.GetType().FullName + "  " + exc.Message); }
         }
