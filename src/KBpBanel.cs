@@ -317,7 +317,7 @@ namespace KBpBanelBD
         public int GenerarRMT(object pDataIN)
         {
             // This method does not reconnect. pDataIN must be an object[].
-            try { object[] input_data = (object[])pDataIN; int resultado = com.GenerarRMT(input_data); return resultado; }
+            try { object[] input_data = (object[])pDataIN; return com.GenerarRMT(input_data); }
             catch (FaultException exc) { throw new COMException(exc.Message); }
             catch (CommunicationException exc) { throw new COMException(exc.GetType().FullName + "  " + Message); }
             catch (TimeoutException exc) { throw new COMException(exc.GetType().FullName + "  " + Message); }
