@@ -183,8 +183,8 @@ namespace KBpBanelBD
         object g_data_in = null;
         object g_data_out = null;
         string g_Txterror = null;
-        string g_valueA = null;
-        string g_valueB = null;
+        string g_address = null;
+        string g_bindingName = null;
 
         /// <summary>
         /// This depends on Set_Appserver and ProgramLogin having run at least once, so the stored
@@ -194,7 +194,7 @@ namespace KBpBanelBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_address, g_bindingName);
            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -207,8 +207,8 @@ namespace KBpBanelBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_address = valueA;
+            g_bindingName = valueB;
 
             // The channel being replaced, often faulted after a lost connection, is aborted so
             // that it is released.
